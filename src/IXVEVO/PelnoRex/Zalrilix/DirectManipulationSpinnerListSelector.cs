@@ -289,7 +289,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
                 SelectedItem = item.Content;
 
                 // Fire SelectionChanged event
-                SelectionChangedEventArgs newEvent = new SelectionChangedEventArgs(DirectManipulationListSelector.SelectionChangedEvent, item);
+                ItemSelectedEventArgs newEvent = new ItemSelectedEventArgs(SelectionChangedEvent, item);
 
                 newEvent.Source = this;
                 this.RaiseEvent(newEvent);
@@ -308,7 +308,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
                             SelectedItem = item.Content;
 
                             // Fire SelectionChanged event
-                            SelectionChangedEventArgs newEvent = new SelectionChangedEventArgs(DirectManipulationListSelector.SelectionChangedEvent, SelectedItem);
+                            ItemSelectedEventArgs newEvent = new ItemSelectedEventArgs(SelectionChangedEvent, SelectedItem);
 
                             newEvent.Source = this;
                             this.RaiseEvent(newEvent);
@@ -347,7 +347,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             remove { RemoveHandler(SelectionChangedEvent, value); }
         }
 
-        public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
+        public delegate void SelectionChangedEventHandler(object sender, ItemSelectedEventArgs e);
 
         public enum ScrollModes
         {

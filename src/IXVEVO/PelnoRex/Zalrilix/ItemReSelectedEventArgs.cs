@@ -48,6 +48,50 @@ namespace IXVEVO.PelnoRex.Zalrilix
     }
   }
 
+  /// <summary> Event arguments for the MediaPlate.ProgressChanged event.</summary>
+  public class ProgressChangedEventArgs : RoutedEventArgs
+  {
+    /// <summary> Stores the new progress, from 0 to 1.</summary>
+    private double _progress;
+    /// <summary> Gets the new progress, from 0 to 1.</summary>
+    public double Progress
+    {
+      get { return _progress; }
+    }
+
+    /// <summary> 
+    /// Constructor that sets the routed event identifier, the source and the progress.
+    /// </summary>
+    public ProgressChangedEventArgs(RoutedEvent id, object source, double progress)
+    {
+      RoutedEvent = id;
+      Source = source;
+      _progress = progress;
+    }
+  }
+
+  /// <summary> Event arguments for the MediaPlate.VolumeChanged event.</summary>
+  public class VolumeChangedEventArgs : RoutedEventArgs
+  {
+    /// <summary> Stores the new volume, from 0 to 100.</summary>
+    private double _volume;
+    /// <summary> Gets the new volume, from 0 to 100.</summary>
+    public double Volume
+    {
+      get { return _volume; }
+    }
+
+    /// <summary> 
+    /// Constructor that sets the routed event identifier, the source and the volume.
+    /// </summary>
+    public VolumeChangedEventArgs(RoutedEvent id, object source, double volume)
+    {
+      RoutedEvent = id;
+      Source = source;
+      _volume = volume;
+    }
+  }
+
 
 
 }

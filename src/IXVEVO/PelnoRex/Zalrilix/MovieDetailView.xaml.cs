@@ -150,8 +150,8 @@ namespace IXVEVO.PelnoRex.Zalrilix
 					Runtime = from runtime in queueItem.Elements("runtime").Where(runtime => runtime != null)
 							  select runtime.Value,
 					BoxArt = queueItem.Element("box_art").Attribute("large").Value,
-					UserRating = from rating in queueItem.Elements("average_rating").Where(rating => rating != null)
-								 select rating.Value,
+					UserRating = from averageRating in queueItem.Elements("average_rating").Where(averageRating => averageRating != null)
+								 select averageRating.Value,
 					SynopsisLocation = new Uri(
 					  (from link in queueItem.Elements("link")
 						where link.Attribute("title").Value == "synopsis"
