@@ -393,6 +393,8 @@ namespace IXVEVO.PelnoRex.Zalrilix
                 if (playState == PlayState.Playing || playState == PlayState.Paused)
                 {
                     playerControl.Pause();
+                    BrowserTransition.Source = ScreenHelper.CaptureBrowserImage(browser);
+                    BrowserTransition.Visibility = System.Windows.Visibility.Visible;
                     BrowserTransition.ClearValue(UIElement.OpacityProperty);
                 }
             }
