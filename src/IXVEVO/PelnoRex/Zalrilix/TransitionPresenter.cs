@@ -73,8 +73,9 @@ namespace IXVEVO.PelnoRex.Zalrilix
         {
             base.OnContentChanged(oldContent, newContent);
 
+            // With no old content the transition plays from the empty host: the new content fades in.
             Transition transition = null;
-            if (IsTransitionEnabled && oldContent != null)
+            if (IsTransitionEnabled)
             {
                 transition = Transition;
                 if (transition == null && TransitionSelector != null)
