@@ -86,7 +86,14 @@ namespace ZalrilixService
                 }
                 catch (Exception e)
                 {
-                    Answer(context, 500, Status(500, e.Message));
+                    // A client that hung up cannot be answered; the next request still is.
+                    try
+                    {
+                        Answer(context, 500, Status(500, e.Message));
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
         }
