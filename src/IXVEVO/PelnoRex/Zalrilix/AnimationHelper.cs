@@ -42,14 +42,15 @@ namespace IXVEVO.PelnoRex.Zalrilix
         }
 
         /// <summary>
-        /// Animates the element's opacity down to the given value and hides it when done.
+        /// Animates the element's opacity down to the given value and hides it when done, unless
+        /// another fade, or a plain opacity animation, has replaced it in the meantime.
         /// </summary>
         public static void FadeOut(UIElement element, double opacity, TimeSpan duration)
         {
             DoubleAnimation animation = new DoubleAnimation(opacity, new Duration(duration));
             animation.Completed += delegate
             {
-                if (element.GetValue(FadeProperty) == animation)
+                if (element.GetValue(FadeProperty) == animation && element.Opacity == opacity)
                 {
                     element.Visibility = Visibility.Hidden;
                 }

@@ -293,6 +293,9 @@ namespace IXVEVO.PelnoRex.Zalrilix
                 AnimationHelper.FadeIn(QueueEmpty, 1, TimeSpan.FromMilliseconds(400), TimeSpan.FromMilliseconds(400));
                 AnimationHelper.FadeOut(QueueBox);
             }
+            // As in LoadQueueCore, the slots are rebuilt from 0, so the remaining ones do not keep
+            // the angles of the slots they replace.
+            this.InstantQueue.ListSize = 0;
             this.InstantQueue.ListSize = newTotal;
             this.TotalQueueSize.Text = newTotal.ToString();
 

@@ -52,6 +52,8 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
             SizeChanged += delegate { UpdateLayoutState(); };
             StateChanged += delegate { UpdateLayoutState(); };
+            // The medium tile shows the centred title once the fan has settled on it.
+            instantQueueView.InstantQueue.FinsihRotating += delegate { UpdateLayoutState(); };
 
             ZalrilixStorage.Load();
             CredentialsManager credentials = ZalrilixStorage.Instance.Credentials;
