@@ -278,11 +278,12 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
             this.MovieTitle.Text = item.Title;
 
-            // The MPAA rating wins. The TV rating is used only when no MPAA rating is present.
+            // The MPAA rating wins. The TV rating is used only when no MPAA rating is present, and
+            // with neither the label is empty.
             if (item.MovieRating.Count() > 0)
                 this.MovieRating.Text = item.MovieRating.ElementAt(0);
             else
-                this.MovieRating.Text = item.TvRating.ElementAt(0);
+                this.MovieRating.Text = item.TvRating.FirstOrDefault() ?? string.Empty;
 
             if (item.Runtime.Count() > 0)
             {

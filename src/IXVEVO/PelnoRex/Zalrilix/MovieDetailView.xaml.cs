@@ -207,7 +207,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 			}
 			else
 			{
-				Rating.Text = movieToDisplay.TvRating.ElementAt(0);
+				Rating.Text = movieToDisplay.TvRating.FirstOrDefault() ?? string.Empty;
 			}
 
 			// Runtime is in seconds, so 5400 shows as "1h 30m". With no runtime the block is
@@ -226,16 +226,17 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
 			double rating = 0;
 			// If this entry has no average_rating, the rating of the parent queue entry is used.
+			// The feed writes "3.6" under any locale, so it is read with the invariant culture.
 			if (movieToDisplay.UserRating == null || movieToDisplay.UserRating.Count() == 0)
 			{
 				rating = double.Parse(InstantQueueView.Instance.document.Descendants("queue_item")
 					.Where(queueItem => queueItem.Element("position").Value == InstantQueueView.Instance.currentIndex.ToString())
 					.Select(queueItem => queueItem.Element("average_rating").Value)
-					.ElementAt(0));
+					.ElementAt(0), System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else
 			{
-				rating = double.Parse(movieToDisplay.UserRating.ElementAt(0));
+				rating = double.Parse(movieToDisplay.UserRating.ElementAt(0), System.Globalization.CultureInfo.InvariantCulture);
 			}
 
 			int wholeStars = (int)Math.Floor(rating);
@@ -303,6 +304,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
 		private void GetExtraZalrilixDataNotPresent(Uri synposisLocation, Uri castLocation, Uri directorsLocation)
 		{
+			string movieId = this.currentMovieId;
 			var synopsisDocument = MainView.ZalrilixFramework.GetArbitraryUrl(synposisLocation);
 			string synopsis = synopsisDocument.Element("synopsis").Value;
 
@@ -324,9 +326,14 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
 			// UI elements may only be changed on their owning thread. The cast and directors
 			// queries are lazy, so they are enumerated here over documents that were already
-			// downloaded.
+			// downloaded. A late answer for a title that is no longer shown is dropped.
 			this.Dispatcher.Invoke((System.Windows.Forms.MethodInvoker)delegate()
 			{
+				if (movieId != this.currentMovieId)
+				{
+					return;
+				}
+
 				this.Summary.Text = RemoveHtmlEntities(synopsis);
 
 				if (cast != null)
@@ -540,8 +547,8 @@ namespace IXVEVO.PelnoRex.Zalrilix
 		}
 
 		/// <summary>
-		/// Shows at most 7 items with a separator after each. The last inline is then removed, so
-		/// ["A","B"] shows "A ● B".
+		/// Shows at most 7 items with a separator after each. The last inline, if any, is then
+		/// removed, so ["A","B"] shows "A ● B".
 		/// </summary>
 		private void BuildBulletList(TextBlock block, IEnumerable<string> items, Brush foreground)
 		{
@@ -561,7 +568,10 @@ namespace IXVEVO.PelnoRex.Zalrilix
 				}
 				i++;
 			}
-			block.Inlines.Remove(block.Inlines.Last());
+			if (i > 0)
+			{
+				block.Inlines.Remove(block.Inlines.Last());
+			}
 		}
 
 		/// <summary>
