@@ -674,11 +674,13 @@ namespace IXVEVO.PelnoRex.Zalrilix
                     AddRenderHandler();
 
                 // Selection of the centre slot is dropped only once the drag has built up speed,
-                // so a press without movement can still count as a tap.
+                // so a press without movement can still count as a tap. An empty fan has no slot
+                // to deselect.
                 if (!_mouseMoved && Math.Abs(_speed) > 0.0001)
                 {
                     _mouseMoved = true;
-                    (InternalChildren[_centerItem] as FanViewItem).IsSelected = false;
+                    if (InternalChildren.Count > _centerItem)
+                        (InternalChildren[_centerItem] as FanViewItem).IsSelected = false;
                 }
 
                 // Horizontal pixels become radians: 50 px with SpeedModifier 5000 is 0.01 rad.

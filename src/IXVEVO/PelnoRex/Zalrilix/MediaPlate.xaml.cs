@@ -10,8 +10,8 @@ namespace IXVEVO.PelnoRex.Zalrilix
     public partial class MediaPlate : UserControl
     {
         /// <summary>
-        /// Loaded is hooked before InitializeComponent. volumeSlider stays null until Loaded runs,
-        /// so muting earlier would throw.
+        /// Loaded is hooked before InitializeComponent. volumeSlider is found once the template is
+        /// applied here, so muting before Loaded runs works too.
         /// </summary>
         public MediaPlate()
         {
@@ -21,6 +21,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             _originalVolume = this.Volume;
             // Applies the template now so the template-part getters below can find their parts.
             this.ApplyTemplate();
+            this.volumeSlider = this.GetTemplateChild("volumeSlider") as IXVEVO.PelnoRex.Zalrilix.FillSlider;
         }
 
         void MediaPlate_Loaded(object sender, RoutedEventArgs e)

@@ -20,15 +20,15 @@ namespace IXVEVO.PelnoRex.Zalrilix
         static MinimizeRestoreBtns()
         {
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata
-                (typeof(ImageButton), new FrameworkPropertyMetadata(typeof(ImageButton)));
+                (typeof(MinimizeRestoreBtns), new FrameworkPropertyMetadata(typeof(MinimizeRestoreBtns)));
             MouseOverImageProperty = DependencyProperty.Register("MouseOverImage",
-                typeof(ImageSource), typeof(ImageButton),
+                typeof(ImageSource), typeof(MinimizeRestoreBtns),
                 new UIPropertyMetadata(null));
             OriginalImageProperty = DependencyProperty.Register("OriginalImage",
-                typeof(ImageSource), typeof(ImageButton),
+                typeof(ImageSource), typeof(MinimizeRestoreBtns),
                 new UIPropertyMetadata(null));
             MousePressedImageProperty = DependencyProperty.Register("MousePressedImage",
-                typeof(ImageSource), typeof(ImageButton),
+                typeof(ImageSource), typeof(MinimizeRestoreBtns),
                 new UIPropertyMetadata(null));
         }
 
