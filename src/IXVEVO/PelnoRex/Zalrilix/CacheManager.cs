@@ -56,6 +56,9 @@ namespace IXVEVO.PelnoRex.Zalrilix
             catch
             {
             }
+
+            // Close isolated storage.
+            _feed_storage.Close();
             return _result;
         }
     }

@@ -38,17 +38,19 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
         /// <summary>
         /// Returns null when the page looks blank (white top-left pixel) and also when any step
-        /// throws, because the catch swallows every exception.
+        /// throws, because the catch swallows every exception. The GDI+ bitmap is disposed on
+        /// every path.
         /// </summary>
         public static BitmapSource CaptureBrowserImage(System.Windows.Forms.WebBrowser browser)
         {
             BitmapSource imageSource = null;
+            Bitmap bmp = null;
             try
             {
                 System.Drawing.Size size = new System.Drawing.Size(browser.Width, browser.Height);
                 // A zero browser width or height makes the Bitmap constructor throw, which ends in
                 // the null return.
-                Bitmap bmp = new Bitmap(size.Width, size.Height);
+                bmp = new Bitmap(size.Width, size.Height);
                 browser.DrawToBitmap(bmp, new Rectangle(0, 0, size.Width, size.Height));
                  // Only the single pixel at (0,0) is tested, so a page with a white corner is
                  // treated as not yet rendered.
@@ -78,6 +80,11 @@ namespace IXVEVO.PelnoRex.Zalrilix
             }
             catch
             {
+            }
+            finally
+            {
+                if (bmp != null)
+                    bmp.Dispose();
             }
             return imageSource;
 

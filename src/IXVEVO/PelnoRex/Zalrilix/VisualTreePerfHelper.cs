@@ -133,7 +133,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
                 encoder.Frames.Add(BitmapFrame.Create(scaledBitmap));
                 string path = GetPreLoadImagePath(element.Tag.ToString());
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                using (FileStream fs = File.OpenWrite(path))
+                using (FileStream fs = File.Create(path))
                 {
                     encoder.Save(fs);
                 }
@@ -162,6 +162,8 @@ namespace IXVEVO.PelnoRex.Zalrilix
             fileStream.Dispose();
             MemoryStream ms = new MemoryStream();
             ms.Write(b, 0, b.Length);
+            // The decoder reads from the stream's position, so it starts again at the beginning.
+            ms.Position = 0;
             bitmap.StreamSource = ms;
             bitmap.EndInit();
             img.Source = bitmap;
