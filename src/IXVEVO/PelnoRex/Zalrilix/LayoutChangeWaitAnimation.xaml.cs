@@ -117,7 +117,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
             this.InitializeComponent();
 
-            this.BackingImageUri = new Uri("pack://application:,,/Resources/Images/LoadWait/_BG.png",
+            this.BackingImageUri = new Uri("pack://application:,,,/Resources/Images/LoadWait/_BG.png",
                 UriKind.RelativeOrAbsolute);
         }
 
@@ -172,7 +172,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
                     textForCurrentImage = "0" + this._currentImage.ToString();
 
                 this.CurrentImageUri = new Uri(
-                    "pack://application:,,/Resources/Images/LoadWait/waiting_animation20"
+                    "pack://application:,,,/Resources/Images/LoadWait/waiting_animation20"
                     + textForCurrentImage + ".png",
                     UriKind.RelativeOrAbsolute);
 
