@@ -222,6 +222,9 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
             _moved = false;
 
+            // The mouse is captured so a release outside the control still comes here and removes
+            // the Rendering handler.
+            this.CaptureMouse();
             CompositionTarget.Rendering += CompositionTarget_RenderingHandler;
         }
 
@@ -246,6 +249,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             }
 
             CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
+            this.ReleaseMouseCapture();
         }
 
         #endregion
@@ -279,8 +283,9 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
         private void SetSelectedIndex()
         {
-            // Select the item
-            if (Items.Count > 0 &&
+            // Select the item. Plain data items, or no selection yet, wait for the containers.
+            if (SelectedIndex >= 0 && SelectedIndex < Items.Count &&
+                Items[SelectedIndex] is ListBoxItem &&
                 this.ItemContainerGenerator.Status == GeneratorStatus.NotStarted)
             {
                 ListBoxItem item = Items[SelectedIndex] as ListBoxItem;
