@@ -166,7 +166,11 @@ namespace IXVEVO.PelnoRex.Zalrilix
 					this.MediaPlate.Pause.Click += (by, @in) =>
 					{
 						// Only Playing and Paused toggle. Clicks in any other state, such as
-						// buffering, do nothing.
+						// buffering, or before the page's player has loaded, do nothing.
+						if (playerControl == null)
+						{
+							return;
+						}
 						PlayState currentState = playerControl.PlayState;
 						
 						if (currentState == PlayState.Playing)
@@ -235,13 +239,20 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
 					this.MediaPlate.VolumeChanged += (kz, la) =>
 					{
-						// The volume is truncated to an int.
-						playerControl.Volume = (int)this.MediaPlate.Volume;
+						// The volume is truncated to an int. Before the page's player has loaded,
+						// the player's own volume is read back once it plays.
+						if (playerControl != null)
+						{
+							playerControl.Volume = (int)this.MediaPlate.Volume;
+						}
 					};
 
 					this.MediaPlate.VolumeMuteChanged += (lb, lc) =>
 					{
-						playerControl.IsVolumeMuted = this.MediaPlate.VolumeMuted;
+						if (playerControl != null)
+						{
+							playerControl.IsVolumeMuted = this.MediaPlate.VolumeMuted;
+						}
 					};
 
 					isLoaded = true;
@@ -343,7 +354,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
                 animation.Completed += (d, e) =>
                 {
                     isPlayingControlClosing = false;
-                    if (isPlayerControlsOpening) PlayerControlsGrid.Visibility = System.Windows.Visibility.Hidden;
+                    if (!isPlayerControlsOpening) PlayerControlsGrid.Visibility = System.Windows.Visibility.Hidden;
                 };
 
                 PlayerControlsGrid.BeginAnimation(Grid.OpacityProperty, animation);
@@ -560,9 +571,9 @@ namespace IXVEVO.PelnoRex.Zalrilix
                         }
                         else
                         {
-                            // This keep-awake timer sends one synthetic keyboard input a minute
-                            // until the window starts closing. Each Load that reaches this branch
-                            // starts another such timer, and each stops only once
+                            // This keep-awake timer sends one synthetic key press, down then up,
+                            // a minute until the window starts closing. Each Load that reaches
+                            // this branch starts another such timer, and each stops only once
                             // isPermanentlyClosed is set.
                             IntPtr hWnd2 = ((HwndSource)PresentationSource.FromVisual(this)).Handle;
                             INPUT Input2 = new INPUT();
@@ -574,6 +585,8 @@ namespace IXVEVO.PelnoRex.Zalrilix
                             Input2.ki.wVk = 38;
                             // cbSize comes from Marshal.SizeOf, so it always matches the explicit
                             // 28-byte layout declared on INPUT.
+                            SendInput(1, ref Input2, Marshal.SizeOf(Input2));
+                            Input2.ki.dwFlags = 2;//KEYEVENTF_KEYUP
                             SendInput(1, ref Input2, Marshal.SizeOf(Input2));
                         }
                     };
@@ -594,9 +607,9 @@ namespace IXVEVO.PelnoRex.Zalrilix
                 SysIO.DirectoryInfo[] directories = parentDir.GetDirectories();
                 foreach (SysIO.DirectoryInfo directory in directories)
                 {
-                    if (directory.FullName.Length > 0)
+                    if (directory.Name.Length > 0)
                     {
-                        if (directory.FullName[0] > '2')
+                        if (directory.Name[0] > '2')
                         {
                             isInstalled = true;
                         }
