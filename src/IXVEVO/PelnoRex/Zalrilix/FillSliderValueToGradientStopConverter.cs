@@ -28,6 +28,10 @@ namespace IXVEVO.PelnoRex.Zalrilix
 				return 0.0;
 			}
 
+			// An empty range has nothing filled.
+			if (maximum == minimum)
+				return 0.0;
+
 			// Returns the filled fraction of the range: a value of 30 between 0 and 100 gives 0.3.
 			return (value - minimum) / (maximum - minimum);
 		}

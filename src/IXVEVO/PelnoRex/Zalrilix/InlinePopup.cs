@@ -25,6 +25,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
         public FrameworkElement HwndVisual = null;
         protected override void OnOpened(EventArgs e)
         {
+            base.OnOpened(e);
             UpdatePosition();
         }
 
