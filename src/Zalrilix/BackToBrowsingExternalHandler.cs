@@ -62,12 +62,13 @@ namespace Zalrilix
             object handled = GetProperty("handled", e);
 
             // With no subscribers, the script's handled value is left untouched.
-            if (backToBrowsing != null)
+            EventHandler<BackToBrowsingEventArgs> handler = backToBrowsing;
+            if (handler != null)
             {
                 // A null handled converts to false. All handlers share this one instance, so the
                 // last one to set Handled decides.
                 BackToBrowsingEventArgs args = new BackToBrowsingEventArgs(Convert.ToBoolean(handled));
-                backToBrowsing(this, args);
+                handler(this, args);
 
                 // To save us the trouble of a dynamic cast, reflection is used to send the value
                 // back to JavaScript.

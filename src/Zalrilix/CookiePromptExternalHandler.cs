@@ -21,9 +21,10 @@ namespace Zalrilix
         [DispId(0)]
         public void fireEvent()
         {
-            if (CookiePrompt != null)
+            EventHandler handler = CookiePrompt;
+            if (handler != null)
             {
-                CookiePrompt(this, EventArgs.Empty);
+                handler(this, EventArgs.Empty);
             }
         }
     }

@@ -30,12 +30,13 @@ namespace Zalrilix
         [DispId(0)]
         public void fireEvent(object errorType, object info)
         {
-            if (Error != null)
+            EventHandler<ErrorEventArgs> handler = Error;
+            if (handler != null)
             {
                 object statusCode = GetProperty("status_code", info);
                 object message = GetProperty("message", info);
 
-                Error(this, new ErrorEventArgs(Convert.ToString(errorType), Convert.ToInt32(statusCode), Convert.ToString(message)));
+                handler(this, new ErrorEventArgs(Convert.ToString(errorType), Convert.ToInt32(statusCode), Convert.ToString(message)));
             }
         }
     }

@@ -21,9 +21,10 @@ namespace Zalrilix
         [DispId(0)]
         public void fireEvent()
         {
-            if (Load != null)
+            EventHandler handler = Load;
+            if (handler != null)
             {
-                Load(this, EventArgs.Empty);
+                handler(this, EventArgs.Empty);
             }
         }
     }

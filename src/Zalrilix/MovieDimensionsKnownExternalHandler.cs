@@ -62,10 +62,11 @@ namespace Zalrilix
             object minWidth = GetProperty("min_width", e);
             object minHeight = GetProperty("min_height", e);
 
-            if (movieDimensionsKnown != null)
+            EventHandler<MovieDimensionsKnownEventArgs> handler = movieDimensionsKnown;
+            if (handler != null)
             {
                 // Passed in the order the event arguments take: content, chrome, then minimum size.
-                movieDimensionsKnown(this, new MovieDimensionsKnownEventArgs(Convert.ToInt32(width), Convert.ToInt32(height),
+                handler(this, new MovieDimensionsKnownEventArgs(Convert.ToInt32(width), Convert.ToInt32(height),
                                                                              Convert.ToInt32(chromeWidth), Convert.ToInt32(chromeHeight),
                                                                              Convert.ToInt32(minWidth), Convert.ToInt32(minHeight)));
             }

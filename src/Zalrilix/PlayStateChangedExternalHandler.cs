@@ -61,11 +61,12 @@ namespace Zalrilix
         {
             object newState = GetProperty("new_state", e);
 
-            if (playStateChanged != null)
+            EventHandler<PlayStateChangedEventArgs> handler = playStateChanged;
+            if (handler != null)
             {
                 // The integer is cast to PlayState without a range check, so a value PlayState
                 // does not define is passed on as is. Null becomes the value 0.
-                playStateChanged(this, new PlayStateChangedEventArgs((PlayState)Convert.ToInt32(newState)));
+                handler(this, new PlayStateChangedEventArgs((PlayState)Convert.ToInt32(newState)));
             }
         }
     }

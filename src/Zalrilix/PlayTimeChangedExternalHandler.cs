@@ -62,12 +62,13 @@ namespace Zalrilix
 
             // The conversion below runs only when someone is subscribed, so a bad new_time goes
             // unnoticed otherwise.
-            if (playTimeChanged != null)
+            EventHandler<PlayTimeChangedEventArgs> handler = playTimeChanged;
+            if (handler != null)
             {
                 // new_time is in milliseconds: 90500 becomes 00:01:30.5. A fractional value is
                 // rounded, with halves going to even. Null gives zero, and values beyond Int32
                 // range throw OverflowException.
-                playTimeChanged(this, new PlayTimeChangedEventArgs(TimeSpan.FromMilliseconds(Convert.ToInt32(newTime))));
+                handler(this, new PlayTimeChangedEventArgs(TimeSpan.FromMilliseconds(Convert.ToInt32(newTime))));
             }
         }
     }

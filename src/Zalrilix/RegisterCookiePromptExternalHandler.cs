@@ -59,11 +59,12 @@ namespace Zalrilix
         public void OnRegisterCookiePrompt(object sender, object e)
         {
             // With no subscribers, the call from script does nothing.
-            if (registerCookiePrompt != null)
+            EventHandler<EventArgs> handler = registerCookiePrompt;
+            if (handler != null)
             {
                 // EventArgs.Empty carries no data, so handlers learn only that the prompt was
                 // raised.
-                registerCookiePrompt(this, EventArgs.Empty);
+                handler(this, EventArgs.Empty);
             }
         }
     }

@@ -62,11 +62,12 @@ namespace Zalrilix
             // Read even with no subscribers, but only converted when one exists.
             object newTime = GetProperty("new_time", e);
 
-            if (trickPlayTimeChanged != null)
+            EventHandler<TrickPlayTimeChangedEventArgs> handler = trickPlayTimeChanged;
+            if (handler != null)
             {
                 // Uses the same millisecond scale as play time: 2500 becomes 2.5 seconds. Null
                 // gives zero, and out-of-range numbers throw OverflowException.
-                trickPlayTimeChanged(this, new TrickPlayTimeChangedEventArgs(TimeSpan.FromMilliseconds(Convert.ToInt32(newTime))));
+                handler(this, new TrickPlayTimeChangedEventArgs(TimeSpan.FromMilliseconds(Convert.ToInt32(newTime))));
             }
         }
     }

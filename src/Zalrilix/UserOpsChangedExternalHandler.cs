@@ -61,11 +61,12 @@ namespace Zalrilix
         {
             object newUserOps = GetProperty("new_user_ops", e);
 
-            if (userOpsChanged != null)
+            EventHandler<UserOpsChangedEventArgs> handler = userOpsChanged;
+            if (handler != null)
             {
                 // new_user_ops is a bitfield cast straight to UserOps: 5 yields the flags worth 1
                 // and 4 together. No bits are masked, so unknown bits pass through. Null gives 0.
-                userOpsChanged(this, new UserOpsChangedEventArgs((UserOps)Convert.ToInt32(newUserOps)));
+                handler(this, new UserOpsChangedEventArgs((UserOps)Convert.ToInt32(newUserOps)));
             }
         }
     }

@@ -61,11 +61,12 @@ namespace Zalrilix
             object newVolume = GetProperty("new_volume", e);
 
             // The conversion runs only with subscribers, so a bad value throws only then.
-            if (volumeChanged != null)
+            EventHandler<VolumeChangedEventArgs> handler = volumeChanged;
+            if (handler != null)
             {
                 // The volume is passed as the raw integer with no clamping. Null becomes 0, and a
                 // fractional number is rounded, with halves going to even.
-                volumeChanged(this, new VolumeChangedEventArgs(Convert.ToInt32(newVolume)));
+                handler(this, new VolumeChangedEventArgs(Convert.ToInt32(newVolume)));
             }
         }
     }

@@ -61,12 +61,13 @@ namespace Zalrilix
         {
             object newMute = GetProperty("new_mute", e);
 
-            if (volumeMuteChanged != null)
+            EventHandler<VolumeMuteChangedEventArgs> handler = volumeMuteChanged;
+            if (handler != null)
             {
                 // Mute stays an integer rather than a bool, and whatever number the script sends
                 // is passed on. Null becomes 0, and a fractional value is rounded, with halves
                 // going to even.
-                volumeMuteChanged(this, new VolumeMuteChangedEventArgs(Convert.ToInt32(newMute)));
+                handler(this, new VolumeMuteChangedEventArgs(Convert.ToInt32(newMute)));
             }
         }
     }
