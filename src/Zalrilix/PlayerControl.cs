@@ -242,7 +242,7 @@ namespace Zalrilix
                 // can call into it.
                 object dotNetObjectWrapper = new DispatchWrapper(registerCookiePromptExternalHandler);
                 Object zalrilixPlayer = ExecuteEval("zalrilix.Silverlight.MoviePlayer;");
-                Object returnValue = zalrilixPlayer.GetType().InvokeMember(
+                zalrilixPlayer.GetType().InvokeMember(
                     "register_cookieprompt_handler",
                     BindingFlags.InvokeMethod,
                     null,
@@ -509,7 +509,7 @@ namespace Zalrilix
         public void RegisterCookiePromptReponse(Boolean allow, Boolean persistent)
         {
             Object zalrilixPlayer = ExecuteEval("zalrilix.Silverlight.MoviePlayer;");
-            Object returnValue = zalrilixPlayer.GetType().InvokeMember(
+            zalrilixPlayer.GetType().InvokeMember(
                 "cookieprompt_response",
                 BindingFlags.InvokeMethod,
                 null,

@@ -74,7 +74,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
         private PlayerControl playerControl = null;
 
         private bool isPlayerInitialized = false;
-        private bool isPlayerInitialized2 = false;
+        private bool isPlaybackStarted = false;
         private bool isClosed = false;
         private bool isLoaded = false;
 
@@ -163,7 +163,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 				// being subscribed twice.
 				if (!isLoaded)
 				{
-					this.MediaPlate.Pause.Click += (by, @in) =>
+					this.MediaPlate.Pause.Click += (sender, args) =>
 					{
 						// Only Playing and Paused toggle. Clicks in any other state, such as
 						// buffering, or before the page's player has loaded, do nothing.
@@ -189,26 +189,26 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
 					// Dragging the scrubber is wrapped in trick-play enter and leave. Player
 					// errors here are ignored.
-					this.MediaPlate.Scrubber.PreviewMouseLeftButtonDown += (ki, kn) =>
+					this.MediaPlate.Scrubber.PreviewMouseLeftButtonDown += (sender, args) =>
 					{
 						try { playerControl.TrickPlayEnter(); }
 						catch { }
 					};
 
-					this.MediaPlate.Scrubber.PreviewMouseLeftButtonUp += (kp, kq) =>
+					this.MediaPlate.Scrubber.PreviewMouseLeftButtonUp += (sender, args) =>
 					{
 						try { playerControl.TrickPlayLeave(true); }
 						catch { }
 					};
 
-					this.MediaPlate.Scrubber.ValueChanged += (ks, kt) =>
+					this.MediaPlate.Scrubber.ValueChanged += (sender, args) =>
 					{
 						try
 						{
 							// Scrubber.Value is a 0–1 fraction of the duration. For example, with
 							// a 2 h title, 0.25 gives "0:30" elapsed and "1:30" remaining. Seconds
 							// are not shown.
-							if (isPlayerInitialized2)
+							if (isPlaybackStarted)
 							{
 								// This skips the change made by playerControl_PlayTimeChanged
 								// itself, so updating the bar from the player does not seek back.
@@ -237,7 +237,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 						catch { }
 					};
 
-					this.MediaPlate.VolumeChanged += (kz, la) =>
+					this.MediaPlate.VolumeChanged += (sender, args) =>
 					{
 						// The volume is truncated to an int. Before the page's player has loaded,
 						// the player's own volume is read back once it plays.
@@ -247,7 +247,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 						}
 					};
 
-					this.MediaPlate.VolumeMuteChanged += (lb, lc) =>
+					this.MediaPlate.VolumeMuteChanged += (sender, args) =>
 					{
 						if (playerControl != null)
 						{
@@ -381,7 +381,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             isPlayerControlsOpen = false;
             isPlayerControlsOpening = false;
             isPlayerInitialized = false;
-            isPlayerInitialized2 = false;
+            isPlaybackStarted = false;
             PlayerInputTargetPopup.IsOpen = false;
             PlayerInputTargetPopup2.IsOpen = false;
             PlayerControlsPopup.IsOpen = false;
@@ -576,18 +576,18 @@ namespace IXVEVO.PelnoRex.Zalrilix
                             // this branch starts another such timer, and each stops only once
                             // isPermanentlyClosed is set.
                             IntPtr hWnd2 = ((HwndSource)PresentationSource.FromVisual(this)).Handle;
-                            INPUT Input2 = new INPUT();
-                            Input2.type = 1;//INPUT_KEYBOARD
-                            Input2.ki.wScan = 0;
-                            Input2.ki.time = 0;
-                            Input2.ki.dwFlags = 0;
-                            Input2.ki.dwExtraInfo = 0;
-                            Input2.ki.wVk = 38;
+                            INPUT input = new INPUT();
+                            input.type = 1;//INPUT_KEYBOARD
+                            input.ki.wScan = 0;
+                            input.ki.time = 0;
+                            input.ki.dwFlags = 0;
+                            input.ki.dwExtraInfo = 0;
+                            input.ki.wVk = 38;
                             // cbSize comes from Marshal.SizeOf, so it always matches the explicit
                             // 28-byte layout declared on INPUT.
-                            SendInput(1, ref Input2, Marshal.SizeOf(Input2));
-                            Input2.ki.dwFlags = 2;//KEYEVENTF_KEYUP
-                            SendInput(1, ref Input2, Marshal.SizeOf(Input2));
+                            SendInput(1, ref input, Marshal.SizeOf(input));
+                            input.ki.dwFlags = 2;//KEYEVENTF_KEYUP
+                            SendInput(1, ref input, Marshal.SizeOf(input));
                         }
                     };
 
@@ -657,7 +657,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             // Controls appear only after playback first reached Playing, never during the
             // fade-out, only when the pointer moved from the last recorded position, and only with
             // no button held.
-            if (isPlayerInitialized2 && !isPlayingControlClosing
+            if (isPlaybackStarted && !isPlayingControlClosing
                 && (newPosition != lastPositionOverPlayerControl
                 && Mouse.LeftButton != MouseButtonState.Pressed))
             {
@@ -853,7 +853,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
             // The scrubber is disabled while buffering. It is re-enabled on Playing or Paused,
             // except when that state follows trick mode.
-            if (isPlayerInitialized2 && ConnectionHelper.IsConnected)
+            if (isPlaybackStarted && ConnectionHelper.IsConnected)
             {
                 if (e.NewState == PlayState.Buffering)
                 {
@@ -869,7 +869,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 			{				
 				// The first Playing state finishes setup: duration, volume and mute are read from
 				// the player, and the idle timer starts.
-				if (!isPlayerInitialized2)
+				if (!isPlaybackStarted)
 				{
 					// If the user already left while the title was loading, playback that starts
 					// afterwards is paused at once.
@@ -880,7 +880,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 					else
 					{
 						this.MediaPlate.Scrubber.IsEnabled = true;
-						isPlayerInitialized2 = true;
+						isPlaybackStarted = true;
 						playDuration = playerControl.PlayDuration;
 						this.MediaPlate.VolumeMuted = playerControl.IsVolumeMuted;
 						this.MediaPlate.Volume = playerControl.Volume;
