@@ -45,15 +45,15 @@ namespace IXVEVO.PelnoRex.Zalrilix
             this.simpleTrans.DecelerationRatio = 1;
             this.simpleTrans2.DecelerationRatio = 1;
             // The second line starts 80 ms after the first, so the two lines arrive staggered.
-            this.simpleTrans2.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(80.0));
-            this.simpleFadeIn2.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(80.0));
+            this.simpleTrans2.BeginTime = TimeSpan.FromMilliseconds(80.0);
+            this.simpleFadeIn2.BeginTime = TimeSpan.FromMilliseconds(80.0);
             
             this.Episodes.CenterItemIndex = 0;
-            this.Episodes.CenterItemChanged += new FanView.CenterItemChangedEventHandler(this.InstantQueue_CenterItemChanged);
-            this.Episodes.ContentRequest += new FanView.ContentRequestEventHandler(this.InstantQueue_ContentRequest);
-            this.Episodes.FanItemSelected += new FanView.FanItemSelectedEventHandler(this.InstantQueue_FanItemSelected);
-            this.Episodes.BeginRotating += new RoutedEventHandler(this.InstantQueue_BeginRotating);
-            this.Episodes.FinsihRotating += new RoutedEventHandler(this.InstantQueue_FinsihRotating);
+            this.Episodes.CenterItemChanged += new FanView.CenterItemChangedEventHandler(this.Episodes_CenterItemChanged);
+            this.Episodes.ContentRequest += new FanView.ContentRequestEventHandler(this.Episodes_ContentRequest);
+            this.Episodes.FanItemSelected += new FanView.FanItemSelectedEventHandler(this.Episodes_FanItemSelected);
+            this.Episodes.BeginRotating += new RoutedEventHandler(this.Episodes_BeginRotating);
+            this.Episodes.FinsihRotating += new RoutedEventHandler(this.Episodes_FinsihRotating);
 
             this.SizeChanged += (d, e) =>
             {
@@ -72,13 +72,13 @@ namespace IXVEVO.PelnoRex.Zalrilix
         }
 
 
-        private void InstantQueue_BeginRotating(object sender, RoutedEventArgs e)
+        private void Episodes_BeginRotating(object sender, RoutedEventArgs e)
         {
             this.MovieTitle.BeginAnimation(UIElement.OpacityProperty, this.simpleFadeOut);
             this.MovieTitle2.BeginAnimation(UIElement.OpacityProperty, this.simpleFadeOut);
         }
 
-        void InstantQueue_FinsihRotating(object sender, RoutedEventArgs e)
+        void Episodes_FinsihRotating(object sender, RoutedEventArgs e)
         {
             this.MovieTitle.BeginAnimation(UIElement.OpacityProperty, this.simpleFadeIn);
             this.MovieTitleTranslater.BeginAnimation(TranslateTransform.YProperty, this.simpleTrans);
@@ -96,12 +96,12 @@ namespace IXVEVO.PelnoRex.Zalrilix
             }
         }
 
-        private void InstantQueue_CenterItemChanged(object sender, CenterItemChangedRoutedEventArgs e)
+        private void Episodes_CenterItemChanged(object sender, CenterItemChangedRoutedEventArgs e)
         {
             this.LoadTitleAtIndex(e.Index);
         }
 
-        private void InstantQueue_FanItemSelected(object sender, FanItemSelectedRoutedEventArgs e)
+        private void Episodes_FanItemSelected(object sender, FanItemSelectedRoutedEventArgs e)
         {
             this.currentIndex = e.Index;
             this.currentItem = e.Item as FanViewItem;
@@ -139,7 +139,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             animation = new DoubleAnimation(1.3, new Duration(TimeSpan.FromMilliseconds(300.0)));
             // The fan is emptied only once the zoom-out finishes, so cards don't vanish
             // mid-animation.
-            animation.Completed += new EventHandler((d, e) => { this.Episodes.ListSize = 0; });
+            animation.Completed += (d, e) => { this.Episodes.ListSize = 0; };
             animation.FillBehavior = FillBehavior.Stop;
             this.QueueBoxScaleTransform.BeginAnimation(ScaleTransform.ScaleXProperty, animation);
             this.QueueBoxScaleTransform.BeginAnimation(ScaleTransform.ScaleYProperty, animation);
@@ -160,16 +160,15 @@ namespace IXVEVO.PelnoRex.Zalrilix
             {
                 this.IsHitTestVisible = true;
                 animation = new DoubleAnimation(1.0, new Duration(TimeSpan.FromMilliseconds(300.0)));
-                animation.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(300.0));
-                DoubleAnimation completed = animation;
+                animation.BeginTime = TimeSpan.FromMilliseconds(300.0);
                 // The chosen card reappears only after the delayed fade-in ends.
-                completed.Completed += new EventHandler((d, e) => { this.currentItem.Opacity = 1.0; });
-                this.EpisodeBox.BeginAnimation(UIElement.OpacityProperty, completed);
-                this.SeriesTitle.BeginAnimation(UIElement.OpacityProperty, completed);
-                this.Back.BeginAnimation(UIElement.OpacityProperty, completed);
+                animation.Completed += (d, e) => { this.currentItem.Opacity = 1.0; };
+                this.EpisodeBox.BeginAnimation(UIElement.OpacityProperty, animation);
+                this.SeriesTitle.BeginAnimation(UIElement.OpacityProperty, animation);
+                this.Back.BeginAnimation(UIElement.OpacityProperty, animation);
 
                 animation = new DoubleAnimation(0.7, 1.0, new Duration(TimeSpan.FromMilliseconds(300.0)));
-                animation.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(300.0));
+                animation.BeginTime = TimeSpan.FromMilliseconds(300.0);
                 this.QueueBoxScaleTransform.BeginAnimation(ScaleTransform.ScaleXProperty, animation);
                 this.QueueBoxScaleTransform.BeginAnimation(ScaleTransform.ScaleYProperty, animation);
             }
@@ -222,7 +221,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             {
                 this.Episodes.EmptyContent();
                 this.currentIndex = 0;
-                this.totalItems = this.document.Descendants("catalog_title").Count<XElement>();
+                this.totalItems = this.document.Descendants("catalog_title").Count();
                 this.Episodes.ListSize = this.totalItems;
                 this.UpdateItemSpacing();
                 if (this.totalItems > 0)
@@ -239,7 +238,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             }), null);
         }
 
-        private void InstantQueue_ContentRequest(object sender, ContentRequestRoutedEventArgs e)
+        private void Episodes_ContentRequest(object sender, ContentRequestRoutedEventArgs e)
         {
             FanViewItem fanViewItem = e.OriginalSource as FanViewItem;
             // Cards are built on demand whenever the fan asks for an index. Every card shares the
