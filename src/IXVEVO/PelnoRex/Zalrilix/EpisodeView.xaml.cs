@@ -53,7 +53,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             this.Episodes.ContentRequest += new FanView.ContentRequestEventHandler(this.Episodes_ContentRequest);
             this.Episodes.FanItemSelected += new FanView.FanItemSelectedEventHandler(this.Episodes_FanItemSelected);
             this.Episodes.BeginRotating += new RoutedEventHandler(this.Episodes_BeginRotating);
-            this.Episodes.FinsihRotating += new RoutedEventHandler(this.Episodes_FinsihRotating);
+            this.Episodes.FinishRotating += new RoutedEventHandler(this.Episodes_FinishRotating);
 
             this.SizeChanged += (d, e) =>
             {
@@ -78,7 +78,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             this.MovieTitle2.BeginAnimation(UIElement.OpacityProperty, this.simpleFadeOut);
         }
 
-        void Episodes_FinsihRotating(object sender, RoutedEventArgs e)
+        void Episodes_FinishRotating(object sender, RoutedEventArgs e)
         {
             this.MovieTitle.BeginAnimation(UIElement.OpacityProperty, this.simpleFadeIn);
             this.MovieTitleTranslater.BeginAnimation(TranslateTransform.YProperty, this.simpleTrans);

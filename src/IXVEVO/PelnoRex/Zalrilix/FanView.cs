@@ -503,21 +503,21 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
         #endregion
 
-        #region FinsihRotating
+        #region FinishRotating
         /// <summary>
         /// The callback event used when the FanView finishes spinning.
         /// </summary>
-        public static readonly RoutedEvent FinsihRotatingEvent =
-            EventManager.RegisterRoutedEvent("FinsihRotating", RoutingStrategy.Direct,
+        public static readonly RoutedEvent FinishRotatingEvent =
+            EventManager.RegisterRoutedEvent("FinishRotating", RoutingStrategy.Direct,
                 typeof(RoutedEventHandler), typeof(FanView));
 
         /// <summary>
         /// Occurs when the FanView finishes spinning.
         /// </summary>
-        public event RoutedEventHandler FinsihRotating
+        public event RoutedEventHandler FinishRotating
         {
-            add { AddHandler(FinsihRotatingEvent, value); }
-            remove { RemoveHandler(FinsihRotatingEvent, value); }
+            add { AddHandler(FinishRotatingEvent, value); }
+            remove { RemoveHandler(FinishRotatingEvent, value); }
         }
 
         #endregion
@@ -821,7 +821,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
                         }
                         else
                         {
-                            child.SetValue(ChildTargetAngleProperty, (double)((_childCounter - _centerItem) * ItemSpacing) + CenterAngle - diff);
+                            child.SetValue(ChildTargetAngleProperty, ((_childCounter - _centerItem) * ItemSpacing) + CenterAngle - diff);
                         }
 
                         _childCounter++;
@@ -931,7 +931,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             {
                 _handlerAssigned = false;
                 CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
-                RaiseEvent(new RoutedEventArgs(FanView.FinsihRotatingEvent, this));
+                RaiseEvent(new RoutedEventArgs(FanView.FinishRotatingEvent, this));
             }
         }
 
@@ -1032,7 +1032,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
                 _speed = 0;
             }
 
-            // Frame updates stop, and FinsihRotating fires, only when every slot is settled and
+            // Frame updates stop, and FinishRotating fires, only when every slot is settled and
             // nothing is pressed. With ListSize 0, isSettled stays true, so this happens on the
             // first frame.
             if (isSettled && !_mouseDown)

@@ -52,7 +52,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             this.InstantQueue.ContentRequest += new FanView.ContentRequestEventHandler(InstantQueue_ContentRequest);
             this.InstantQueue.FanItemSelected += new FanView.FanItemSelectedEventHandler(InstantQueue_FanItemSelected);
             this.InstantQueue.BeginRotating += new RoutedEventHandler(InstantQueue_BeginRotating);
-            this.InstantQueue.FinsihRotating += new RoutedEventHandler(InstantQueue_FinsihRotating);
+            this.InstantQueue.FinishRotating += new RoutedEventHandler(InstantQueue_FinishRotating);
 
             // Center the carousel when the page size changes
             this.SizeChanged += delegate(object d, SizeChangedEventArgs e)
@@ -74,7 +74,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             this.MovieTitle.BeginAnimation(TextBlock.OpacityProperty, simpleFadeOut);
             this.MovieTitle2.BeginAnimation(TextBlock.OpacityProperty, simpleFadeOut);
         }
-        void InstantQueue_FinsihRotating(object sender, RoutedEventArgs e)
+        void InstantQueue_FinishRotating(object sender, RoutedEventArgs e)
         {
             this.MovieTitle.BeginAnimation(TextBlock.OpacityProperty, simpleFadeIn);
             this.MovieTitleTranslater.BeginAnimation(TranslateTransform.YProperty, simpleTrans);

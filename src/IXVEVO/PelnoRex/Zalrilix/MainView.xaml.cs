@@ -53,7 +53,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             SizeChanged += delegate { UpdateLayoutState(); };
             StateChanged += delegate { UpdateLayoutState(); };
             // The medium tile shows the centred title once the fan has settled on it.
-            instantQueueView.InstantQueue.FinsihRotating += delegate { UpdateLayoutState(); };
+            instantQueueView.InstantQueue.FinishRotating += delegate { UpdateLayoutState(); };
 
             ZalrilixStorage.Load();
             CredentialsManager credentials = ZalrilixStorage.Instance.Credentials;
