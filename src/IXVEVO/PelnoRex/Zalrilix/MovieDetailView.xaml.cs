@@ -240,7 +240,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 			}
 
 			int wholeStars = (int)Math.Floor(rating);
-			double portion = (double)rating - wholeStars;
+			double portion = rating - wholeStars;
 
 			for (int i = 0; i < 5; i++)
 			{
@@ -300,12 +300,12 @@ namespace IXVEVO.PelnoRex.Zalrilix
 			work.BeginInvoke(movieToDisplay.SynopsisLocation, castLocation, directorsLocation, null, null);
 		}
 
-		private delegate void GetExtraZalrilixDataNotPresentDelegate(Uri synposisLocation, Uri castLocation, Uri directorsLocation);
+		private delegate void GetExtraZalrilixDataNotPresentDelegate(Uri synopsisLocation, Uri castLocation, Uri directorsLocation);
 
-		private void GetExtraZalrilixDataNotPresent(Uri synposisLocation, Uri castLocation, Uri directorsLocation)
+		private void GetExtraZalrilixDataNotPresent(Uri synopsisLocation, Uri castLocation, Uri directorsLocation)
 		{
 			string movieId = this.currentMovieId;
-			var synopsisDocument = MainView.ZalrilixFramework.GetArbitraryUrl(synposisLocation);
+			var synopsisDocument = MainView.ZalrilixFramework.GetArbitraryUrl(synopsisLocation);
 			string synopsis = synopsisDocument.Element("synopsis").Value;
 
 			IEnumerable<string> cast = null;
@@ -444,7 +444,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 				// ambient rotation starts.
 				if (!this.isClosed)
 				{
-					ImageBrush boxArtMask = new ImageBrush((ImageSource)(this.FindResource("movie_anti_aliasing") as System.Windows.Media.Imaging.BitmapImage));
+					ImageBrush boxArtMask = new ImageBrush(this.FindResource("movie_anti_aliasing") as System.Windows.Media.Imaging.BitmapImage);
 					boxArtMask.Stretch = Stretch.Fill;
 					(this.BoxArtPanel.Parent as FrameworkElement).OpacityMask = boxArtMask;
 					this.isBoxArtAmbientRotating = true;
@@ -464,8 +464,8 @@ namespace IXVEVO.PelnoRex.Zalrilix
 			var startPos = (this.selectedItem.TransformToVisual(this) as Transform).Value;
 			selectedItemBounds = new Rect(startPos.OffsetX, startPos.OffsetY, this.selectedItem.ActualWidth, this.selectedItem.ActualHeight);
 
-			DoubleAnimation reflectFadeOut0 = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(0)));
-			this.BoxArtReflectionBlur.BeginAnimation(BlurEffect.RadiusProperty, reflectFadeOut0);
+			DoubleAnimation reflectBlurOff = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(0)));
+			this.BoxArtReflectionBlur.BeginAnimation(BlurEffect.RadiusProperty, reflectBlurOff);
 
 			DoubleAnimation reflectFadeOut = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(50)));
 			this.BoxArtReflection.BeginAnimation(Image.OpacityProperty, reflectFadeOut);
