@@ -190,7 +190,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             [DllImport("user32.dll")]
             public static extern bool GetIconInfo(IntPtr hIcon, out ICONINFO piconinfo);
             [DllImport("user32.dll")]
-            public static extern int GetSystemMetrics(int abc);
+            public static extern int GetSystemMetrics(int nIndex);
             [DllImport("user32.dll")]
             public static extern bool DestroyIcon(IntPtr hIcon);
         }

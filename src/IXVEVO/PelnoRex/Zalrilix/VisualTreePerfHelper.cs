@@ -38,14 +38,14 @@ namespace IXVEVO.PelnoRex.Zalrilix
             // Elements without a Tag skip caching and are returned unchanged.
             if (fe.Tag != null)
             {
-        		cachedContent = fe as FrameworkElement;
+        		cachedContent = fe;
                 if (IsPreLoadImageAvailable(fe.Tag.ToString()))
                 {
                     isCaching = true;
                     return GetPreLoadImage(fe.Tag.ToString());
                 }
                 // With no snapshot on disk, one is taken at the first layout with a non-zero size.
-                HandleImageChaching(fe);
+                HandleImageCaching(fe);
             }
             return fe;
         }
@@ -97,7 +97,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
             }
         }
 
-        private void HandleImageChaching(FrameworkElement newContent)
+        private void HandleImageCaching(FrameworkElement newContent)
         {
             newContent.SizeChanged += new SizeChangedEventHandler(newContent_SizeChanged);
         }
