@@ -13,7 +13,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
     {
         private char _pwdChar = '●';
         private string _pwdPassword = string.Empty;
-        private bool orgOriginalText = false;
+        private bool isSettingOriginalText = false;
 
         public CustomizedPasswordBox()
             : base()
@@ -29,9 +29,9 @@ namespace IXVEVO.PelnoRex.Zalrilix
             // The flag stops OnTextChanged from treating the box's own mask write as user input.
             set
             {
-                this.orgOriginalText = true;
+                this.isSettingOriginalText = true;
                 base.Text = value;
-                this.orgOriginalText = false;
+                this.isSettingOriginalText = false;
             }
         }
 
@@ -48,7 +48,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
 
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
-            if (this.orgOriginalText)
+            if (this.isSettingOriginalText)
                 return;
 
             string tmp = this.OriginalText;

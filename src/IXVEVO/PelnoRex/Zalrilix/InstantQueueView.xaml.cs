@@ -161,7 +161,7 @@ namespace IXVEVO.PelnoRex.Zalrilix
                 .Where(queueItem => queueItem.Element("position").Value == index.ToString())
                 .Select(queueItem => queueItem.Descendants("link")
                     .Where(links => links.Attribute("title").Value == "episodes")
-                    .Select(links => links.Attribute("href").Value)).ElementAt(0); ;
+                    .Select(links => links.Attribute("href").Value)).ElementAt(0);
 
             // Only the first "episodes" link is used. An item without one opens the movie detail
             // view instead.
